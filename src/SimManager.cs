@@ -82,12 +82,12 @@ namespace MicroTubule_FrontEnd
             sw.AutoFlush = true;
 
             // The loop blocks until the expected line arrives and skips any other lines; a null at
-            // end of stream never matches, so it never exits if the pipe closes.
-            while (sr.ReadLine() != "SimReady") { }
+            // end of stream throws an IOException, so it stops if the pipe closes.
+            while ((sr.ReadLine() ?? throw new IOException("Pipe closed before SimReady")) != "SimReady") { }
             Console.WriteLine("Connection Made");
             RunStart(trialNumber, sw);
-            while (sr.ReadLine() != "ConfigComplete") { }
-            while (sr.ReadLine() != "PauseThreadReady") { }
+            while ((sr.ReadLine() ?? throw new IOException("Pipe closed before ConfigComplete")) != "ConfigComplete") { }
+            while ((sr.ReadLine() ?? throw new IOException("Pipe closed before PauseThreadReady")) != "PauseThreadReady") { }
         }
         /// <summary>
         /// The simulator reads these lines in order, so adding or reordering one breaks the

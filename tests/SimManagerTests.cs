@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace MicroTubule_FrontEnd
@@ -48,6 +50,17 @@ namespace MicroTubule_FrontEnd
         {
             foreach (var record in RunBatch("Pause\nUnPause\nHello\nQuit\nQuit\n"))
                 Assert.Equal(new[] { "Pause", "UnPause", "Quit" }, record.Skip(17));
+        }
+
+        [Fact]
+        public void StartFailsWhenTheSimulatorClosesThePipe()
+        {
+            var manager = new SimManager(3, Directory.GetCurrentDirectory());
+            manager.aProcess.StartInfo.FileName = "true";
+            Task.Run(() => new NamedPipeClientStream(".", "GameManagerPipe3").Connect());
+            var start = Task.Run(() => manager.StartSimulations());
+            var error = Assert.Throws<AggregateException>(() => start.Wait(10000));
+            Assert.IsType<IOException>(error.InnerException);
         }
     }
 }
