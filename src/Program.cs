@@ -16,8 +16,9 @@ namespace MicroTubule_FrontEnd
         {
             foreach (string arg in args)
             {
-                var field = typeof(SimParametersMT).GetField(arg.Substring(0, arg.IndexOf('=')));
-                field.SetValue(null, Convert.ChangeType(arg.Substring(arg.IndexOf('=') + 1), field.FieldType));
+                string[] nameValue = arg.Split(new[] { '=' }, 2);
+                var field = typeof(SimParametersMT).GetField(nameValue[0]);
+                field.SetValue(null, Convert.ChangeType(nameValue[1], field.FieldType));
             }
             managers = new List<SimManager>();
             for (int trial = 1; trial <= SimParametersMT.trialsCounts; trial++)
