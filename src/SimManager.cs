@@ -78,7 +78,11 @@ namespace MicroTubule_FrontEnd
             // 103.
             assignedTrial = SimParametersMT.startTrials + trialNumber;
             Console.WriteLine("Waiting for connection");
-            pipeServerGameManager.WaitForConnection();
+            // The wait is checked every half second, so it stops if the simulator exits before it
+            // connects.
+            var connection = pipeServerGameManager.WaitForConnectionAsync();
+            while (!connection.Wait(500))
+                if (aProcess.HasExited) throw new IOException("Simulator exited before connecting");
             sw.AutoFlush = true;
 
             // The loop blocks until the expected line arrives and skips any other lines; a null at

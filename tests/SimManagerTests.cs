@@ -61,6 +61,12 @@ namespace MicroTubule_FrontEnd
             var start = Task.Run(() => manager.StartSimulations());
             var error = Assert.Throws<AggregateException>(() => start.Wait(10000));
             Assert.IsType<IOException>(error.InnerException);
+
+            // A simulator that exits without connecting stops the start too.
+            var unconnected = new SimManager(4, Directory.GetCurrentDirectory());
+            unconnected.aProcess.StartInfo.FileName = "true";
+            var wait = Task.Run(() => unconnected.StartSimulations());
+            Assert.IsType<IOException>(Assert.Throws<AggregateException>(() => wait.Wait(10000)).InnerException);
         }
     }
 }
